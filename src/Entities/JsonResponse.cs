@@ -1,0 +1,7 @@
+namespace CYSALIN.SPEventReceiverManager.Entities
+{
+    public class JsonResponse
+    {
+        public string status;
+    }
+}
