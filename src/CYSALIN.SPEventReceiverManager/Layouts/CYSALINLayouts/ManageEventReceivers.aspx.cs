@@ -135,6 +135,7 @@ namespace CYSALIN.SPEventReceiverManager.Layouts.CYSALIN.SPEventReceiverManager
             if (String.IsNullOrEmpty(eventReceiverList.ListTitle))
             {
                 ltListDetails.Text = "List not found";
+                ltListDetails.Visible = true;
                 return;
             }
             else
