@@ -8,14 +8,16 @@ using System.Web;
 using System.Web.UI;
 using System.Xml.Linq;
 using Microsoft.SharePoint.Administration;
+using Microsoft.SharePoint.Utilities;
 
 namespace Microsoft.SharePoint
 {
     public class SPContext
     {
+        //one per request
         public static SPContext Current
         {
-            get { return new SPContext(); }
+            get { return (SPContext)(HttpContext.Current.Items["SPContext"] ?? (HttpContext.Current.Items["SPContext"] = new SPContext())); }
         }
 
         public SPWeb Web = new SPWeb();
@@ -134,8 +136,11 @@ namespace Microsoft.SharePoint
             }
         }
 
+        //refused unless unsafe updates are allowed or the request carries the page's form digest
         public void Delete()
         {
+            if (!SPContext.Current.Web.AllowUnsafeUpdates && !SPUtility.ValidateFormDigest())
+                throw new InvalidOperationException("The security validation for this page is invalid");
             collection.Definitions.Remove(this);
         }
     }
@@ -166,10 +171,33 @@ namespace Microsoft.SharePoint.Administration
     }
 }
 
+namespace Microsoft.SharePoint.Utilities
+{
+    public static class SPUtility
+    {
+        //true when the posted __REQUESTDIGEST is the one a FormDigest control rendered
+        public static bool ValidateFormDigest()
+        {
+            return HttpContext.Current.Request.Form["__REQUESTDIGEST"] == WebControls.FormDigest.Digest;
+        }
+    }
+}
+
 namespace Microsoft.SharePoint.WebControls
 {
     //a _layouts application page
     public class LayoutsPageBase : Page
     {
+    }
+
+    //renders the site's form digest as the hidden field __REQUESTDIGEST
+    public class FormDigest : Control
+    {
+        internal static readonly string Digest = Guid.NewGuid().ToString();
+
+        protected override void Render(HtmlTextWriter writer)
+        {
+            writer.Write("<input type=\"hidden\" name=\"__REQUESTDIGEST\" id=\"__REQUESTDIGEST\" value=\"{0}\" />", Digest);
+        }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Net;
 using System.Net.Http;
 using System.Text.RegularExpressions;
@@ -22,10 +23,15 @@ namespace CYSALIN.SPEventReceiverManager.Tests
         public async Task DeleteLinkRemovesTheReceiverAndAnswersInJson()
         {
             await site.AddReceiver(SharedDocuments, "Temporary", "ItemAdding", Assembly, RepositoryClass, "");
-            string link = Regex.Match(await site.Get(site.PageUrl(SharedDocuments)), "<td>Temporary</td>.*?'(EditEventReceiver\\.ashx\\?[^']*)'").Groups[1].Value;
-            string delete = WebUtility.HtmlDecode(link);
+            string page = await site.Get(site.PageUrl(SharedDocuments));
+            string delete = WebUtility.HtmlDecode(Regex.Match(page, "<td>Temporary</td>.*?'(EditEventReceiver\\.ashx\\?[^']*)'").Groups[1].Value);
+            string digest = Regex.Match(page, "name=\"__REQUESTDIGEST\" id=\"__REQUESTDIGEST\" value=\"([^\"]*)\"").Groups[1].Value;
 
-            HttpResponseMessage response = await site.Client.GetAsync(delete);
+            //a plain request without the page's form digest, as a forged link makes, deletes nothing
+            Assert.NotEqual(HttpStatusCode.OK, (await site.Client.GetAsync(delete)).StatusCode);
+            Assert.Contains("<td>Temporary</td>", await site.Get(site.PageUrl(SharedDocuments)));
+
+            HttpResponseMessage response = await site.Client.PostAsync(delete, new FormUrlEncodedContent(new Dictionary<string, string>() { { "__REQUESTDIGEST", digest } }));
             Assert.Equal("application/json", response.Content.Headers.ContentType.MediaType);
             Assert.Equal("{\"status\":\"Success\"}", await response.Content.ReadAsStringAsync());
             Assert.DoesNotContain("<td>Temporary</td>", await site.Get(site.PageUrl(SharedDocuments)));

@@ -23,11 +23,13 @@ namespace CYSALIN.SPEventReceiverManager.Tests
         {
             await site.AddReceiver(Announcements, "Zeta receiver", "ItemAdded", Assembly, RepositoryClass, "");
             await site.AddReceiver(Announcements, "Alpha receiver", "ItemDeleting", Assembly, RepositoryClass, "");
+            await site.AddReceiver(Announcements, "Q&A receiver", "ItemAdded", Assembly, RepositoryClass, "");
 
             string page = await site.Get(site.PageUrl(Announcements));
             Assert.Contains("<h2>Announcements</h2><p>Site: /</p>", page);
             Assert.Contains("<td>Alpha receiver</td><td>" + Assembly + "</td><td>" + RepositoryClass + "</td><td>ItemDeleting</td>", page);
             Assert.True(page.IndexOf("<td>Alpha receiver</td>") < page.IndexOf("<td>Zeta receiver</td>"));
+            Assert.Contains("<td>Q&amp;A receiver</td>", page);
             Assert.Contains("href=\"" + site.Root + "_layouts/listedit.aspx?List=" + Announcements + "\"", page);
         }
 
@@ -70,8 +72,8 @@ namespace CYSALIN.SPEventReceiverManager.Tests
         [Fact]
         public async Task AddReportsAnAssemblyOrClassThatDoesNotLoad()
         {
-            HttpResponseMessage response = await site.AddReceiver(Announcements, "Not loaded", "ItemAdded", "No.Such.Assembly", RepositoryClass, "");
-            Assert.Contains("Assembly cannot be found - No.Such.Assembly", await response.Content.ReadAsStringAsync());
+            HttpResponseMessage response = await site.AddReceiver(Announcements, "Not loaded", "ItemAdded", "No.Such&Assembly", RepositoryClass, "");
+            Assert.Contains("Assembly cannot be found - No.Such&amp;Assembly", await response.Content.ReadAsStringAsync());
 
             response = await site.AddReceiver(Announcements, "Not loaded", "ItemAdded", Assembly, "No.Such.Class", "");
             Assert.Contains("Class 'No.Such.Class' not found in Assembly '" + Assembly + "'", await response.Content.ReadAsStringAsync());

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Microsoft.SharePoint;
+using Microsoft.SharePoint.Utilities;
 
 namespace CYSALIN.SPEventReceiverManager.Entities
 {
@@ -74,6 +75,8 @@ namespace CYSALIN.SPEventReceiverManager.Entities
                     return Responses.AddFailedMissingAssembly;
                 else if (ex.Message.Contains("Could not load type"))
                     return Responses.AddFailedMissingClass;
+                else
+                    return Responses.AddFailed;
             }
             catch (Exception ex)
             {
@@ -96,7 +99,7 @@ namespace CYSALIN.SPEventReceiverManager.Entities
 
             if (list.EventReceivers.EventReceiverDefinitionExist(eventReceiverId))
             {
-                list.ParentWeb.AllowUnsafeUpdates = true;
+                list.ParentWeb.AllowUnsafeUpdates = SPUtility.ValidateFormDigest();
                 list.EventReceivers[eventReceiverId].Delete();
                 list.ParentWeb.AllowUnsafeUpdates = false;
             }

@@ -1,14 +1,16 @@
 <%@ Page Language="C#" AutoEventWireup="true" Inherits="CYSALIN.SPEventReceiverManager.Layouts.CYSALIN.SPEventReceiverManager.ManageEventReceivers" %>
+<%@ Register TagPrefix="SharePoint" Namespace="Microsoft.SharePoint.WebControls" Assembly="Microsoft.SharePoint" %>
 <html>
 <head><title>Manage Event Receivers</title></head>
 <body>
 <form runat="server">
+    <SharePoint:FormDigest runat="server" />
     <asp:Literal ID="ltListDetails" runat="server"><h2>{title}</h2><p>Site: {url}</p></asp:Literal>
     <asp:Literal ID="ltNoList" runat="server"><p>No list was given: open this page with a valid listId.</p></asp:Literal>
     <asp:Literal ID="ltNoResults" runat="server"><p>This list has no event receivers.</p></asp:Literal>
     <asp:Repeater ID="rptReceivers" runat="server">
         <HeaderTemplate><table><tr><th>Name</th><th>Assembly</th><th>Class</th><th>Type</th><th></th></tr></HeaderTemplate>
-        <ItemTemplate><tr><td>{name}</td><td>{assembly}</td><td>{class}</td><td>{type}</td><td><a href="#" onclick="var r = new XMLHttpRequest(); r.open('GET', 'EditEventReceiver.ashx?cmd=delete&amp;listId={listid}&amp;receiverId={receiverid}', false); r.send(); var s = JSON.parse(r.responseText).status; if (s == 'Success') location.reload(); else alert(s); return false;">Delete</a></td></tr></ItemTemplate>
+        <ItemTemplate><tr><td>{name}</td><td>{assembly}</td><td>{class}</td><td>{type}</td><td><a href="#" onclick="var r = new XMLHttpRequest(); r.open('POST', 'EditEventReceiver.ashx?cmd=delete&amp;listId={listid}&amp;receiverId={receiverid}', false); r.setRequestHeader('Content-Type', 'application/x-www-form-urlencoded'); r.send('__REQUESTDIGEST=' + encodeURIComponent(document.getElementById('__REQUESTDIGEST').value)); var s = JSON.parse(r.responseText).status; if (s == 'Success') location.reload(); else alert(s); return false;">Delete</a></td></tr></ItemTemplate>
         <FooterTemplate></table></FooterTemplate>
     </asp:Repeater>
     <asp:PlaceHolder ID="AddNewReceiver" runat="server">

@@ -106,15 +106,15 @@ namespace CYSALIN.SPEventReceiverManager.Layouts.CYSALIN.SPEventReceiverManager
                     break;
 
                 case EventReceiverRepository.Responses.AddFailed:
-                    SetAddMessage("There was a problem adding " + className, true);
+                    SetAddMessage("There was a problem adding " + HttpUtility.HtmlEncode(className), true);
                     break;
 
                 case EventReceiverRepository.Responses.AddFailedMissingAssembly:
-                    SetAddMessage("Assembly cannot be found - " + assemblyName, true);
+                    SetAddMessage("Assembly cannot be found - " + HttpUtility.HtmlEncode(assemblyName), true);
                     break;
 
                 case EventReceiverRepository.Responses.AddFailedMissingClass:
-                    SetAddMessage(String.Format("Class '{1}' not found in Assembly '{0}'", assemblyName, className), true);
+                    SetAddMessage(String.Format("Class '{1}' not found in Assembly '{0}'", HttpUtility.HtmlEncode(assemblyName), HttpUtility.HtmlEncode(className)), true);
                     break;
 
                 case EventReceiverRepository.Responses.ListNotExist:
@@ -140,7 +140,7 @@ namespace CYSALIN.SPEventReceiverManager.Layouts.CYSALIN.SPEventReceiverManager
             }
             else
             {
-                ltListDetails.Text = ltListDetails.Text.Replace("{title}", eventReceiverList.ListTitle)
+                ltListDetails.Text = ltListDetails.Text.Replace("{title}", HttpUtility.HtmlEncode(eventReceiverList.ListTitle))
                                                         .Replace("{url}", eventReceiverList.ListUrl);
 
                 if (eventReceiverList.EventReceivers == null || eventReceiverList.EventReceivers.Count == 0)
@@ -169,9 +169,9 @@ namespace CYSALIN.SPEventReceiverManager.Layouts.CYSALIN.SPEventReceiverManager
             if (tableItem == null || er == null)
                 return;
 
-            tableItem.Text = tableItem.Text.Replace("{name}", er.Name)
-                                            .Replace("{assembly}", er.Assembly)
-                                            .Replace("{class}", er.Class)
+            tableItem.Text = tableItem.Text.Replace("{name}", HttpUtility.HtmlEncode(er.Name))
+                                            .Replace("{assembly}", HttpUtility.HtmlEncode(er.Assembly))
+                                            .Replace("{class}", HttpUtility.HtmlEncode(er.Class))
                                             .Replace("{type}", er.Type)
                                             .Replace("{listid}", ListId.ToString())
                                             .Replace("{receiverid}", er.ReceiverId.ToString());
