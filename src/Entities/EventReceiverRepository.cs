@@ -37,8 +37,7 @@ namespace CYSALIN.SPEventReceiverManager.Entities
                                      ReceiverId = eventReceiver.Id
                                  };
 
-            erl.EventReceivers.AddRange((from x in eventReceivers
-                                         select x).OrderBy(x => x.Name).ToList());
+            erl.EventReceivers.AddRange(eventReceivers.OrderBy(x => x.Name));
 
             return erl;
         }
