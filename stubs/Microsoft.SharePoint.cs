@@ -8,7 +8,6 @@ using System.Web;
 using System.Web.UI;
 using System.Xml.Linq;
 using Microsoft.SharePoint.Administration;
-using Microsoft.SharePoint.Utilities;
 
 namespace Microsoft.SharePoint
 {
@@ -136,10 +135,10 @@ namespace Microsoft.SharePoint
             }
         }
 
-        //refused unless unsafe updates are allowed or the request carries the page's form digest
+        //refused unless unsafe updates are allowed
         public void Delete()
         {
-            if (!SPContext.Current.Web.AllowUnsafeUpdates && !SPUtility.ValidateFormDigest())
+            if (!SPContext.Current.Web.AllowUnsafeUpdates)
                 throw new InvalidOperationException("The security validation for this page is invalid");
             collection.Definitions.Remove(this);
         }
